@@ -7,8 +7,6 @@ using System.Windows.Media.Animation;
 using System.IO;
 using System.Windows.Media;
 using System.Collections.Generic;
-using System.Windows.Documents;
-using System.Windows.Ink;
 using System.Windows.Threading;
 
 namespace Minefield
