@@ -1,5 +1,3 @@
-using System;
-
 using System.Windows.Controls;
 
 namespace Minefield

@@ -54,11 +54,11 @@ namespace Silverlight
             }
             mHovered = aChain;
             mFocus = aChain.OfType<Control>().FirstOrDefault(aControl => aControl.IsTabStop);
-            foreach (UIElement aElement in ChainAt(aX, aY))
+            foreach (UIElement aElement in aChain)
             {
                 aElement.RaiseMouseButton(true);
             }
-            foreach (UIElement aElement in ChainAt(aX, aY))
+            foreach (UIElement aElement in aChain)
             {
                 aElement.RaiseMouseButton(false);
             }
@@ -116,7 +116,6 @@ namespace Silverlight
                 Point aOrigin = aElement.Origin;
                 int aRow = (int)(aOrigin.Y / 20);
                 int aColumn = (int)(aOrigin.X / 10);
-                Canvas aCanvas = aElement as Canvas;
                 if (aElement is TextBlock aText)
                 {
                     for (int i = 0; i < aText.Text.Length; i++)
@@ -124,7 +123,7 @@ namespace Silverlight
                         aCells[(aRow, aColumn + i)] = aText.Text[i];
                     }
                 }
-                else if (aCanvas != null && aCanvas.Background is SolidColorBrush aBrush)
+                else if (aElement is Canvas aCanvas && aCanvas.Background is SolidColorBrush aBrush)
                 {
                     char aFill = aBrush.Color.R + aBrush.Color.G + aBrush.Color.B <= 3 * 128 ? '#' : '.';
                     for (int aY = aRow; aY < Math.Ceiling((aOrigin.Y + aCanvas.Height) / 20); aY++)
