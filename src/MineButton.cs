@@ -49,6 +49,11 @@ namespace Minefield
         protected Color[] mColors;
         protected List<MineButton> mNeightbours;
         protected bool mCanBeBomb;
+        protected bool mIsRevealed;
+        /// <summary>
+        /// One generator for every cell, so delays drawn in one burst differ.
+        /// </summary>
+        protected static Random mRandom = new Random();
         
 
 
@@ -61,7 +66,10 @@ namespace Minefield
             // The XAML must be loaded and AutoFind run before the storyboard handlers below are
             // attached, because those fields come from it.
             Stream aStream = this.GetType().Assembly.GetManifestResourceStream("Minefield.MineButton.xaml");
-            mRoot = (Canvas)InitializeFromXaml(new StreamReader(aStream).ReadToEnd());
+            using (StreamReader aReader = new StreamReader(aStream))
+            {
+                mRoot = (Canvas)InitializeFromXaml(aReader.ReadToEnd());
+            }
 
             AutoFind();
 
@@ -180,8 +188,7 @@ namespace Minefield
             MineButton aButton = sender as MineButton;
             if (aButton.IsEmpty)
             {
-                Random aRandom = new Random();
-                double aTime = aRandom.NextDouble() * 0.4;
+                double aTime = mRandom.NextDouble() * 0.4;
                 Delayer.Delay(this, "Reveal").With(0.2 + aTime);
             }
         }
@@ -205,6 +212,9 @@ namespace Minefield
         /// </summary>
         public void Reveal()
         { 
+            if (mIsRevealed)
+                return;
+            mIsRevealed = true;
             IsFlagged = false;
             // Revealing must fire before IsBomb is read, because the board places the mines on the
             // first reveal.

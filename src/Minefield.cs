@@ -85,6 +85,7 @@ namespace Minefield
         public Minefield()
         {
             mDifficulty = 10;
+            mMinesCount = 10;
             mFlagsCount = 10;
             mMinesLeft = 10;
             
@@ -97,7 +98,10 @@ namespace Minefield
             mFirstClick = true;
 
             Stream aStream = this.GetType().Assembly.GetManifestResourceStream("Minefield.Minefield.xaml");
-            mRoot = (Canvas)InitializeFromXaml(new StreamReader(aStream).ReadToEnd());
+            using (StreamReader aReader = new StreamReader(aStream))
+            {
+                mRoot = (Canvas)InitializeFromXaml(aReader.ReadToEnd());
+            }
 
             mTimer = new DispatcherTimer();
             mTimer.Interval = TimeSpan.FromMilliseconds(1000);
@@ -262,11 +266,6 @@ namespace Minefield
                 if (aButton.IsBomb)
                 {
                     MinesCount -= 1;
-                    if (MinesCount == 0)
-                    {
-                        // The delay lets the last animation play before the overlay appears.
-                        Delayer.Delay(this, "EndGame").With(2);
-                    }
                 }
             }
             else
@@ -276,6 +275,12 @@ namespace Minefield
                 {
                     MinesCount += 1;
                 }
+            }
+            // Won once every mine is flagged and no other cell is.
+            if (MinesCount == 0 && FlagsCount == 0)
+            {
+                // The delay lets the last animation play before the overlay appears.
+                Delayer.Delay(this, "EndGame").With(2);
             }
             
         }

@@ -9,11 +9,7 @@ namespace Minefield
     {
         public Page()
         {
-            // Minefield presets no mine count, and the board reads its difficulty from
-            // MinesCount when it loads, so the count is set before the board is added.
-            Minefield aMinefield = new Minefield();
-            aMinefield.MinesCount = 10;
-            Children.Add(aMinefield);
+            Children.Add(new Minefield());
         }
     }
 }

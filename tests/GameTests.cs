@@ -41,6 +41,11 @@ namespace Minefield.Tests
         [Fact]
         public void FirstRevealIsSafeOpensTheEmptyRegionAndStartsTheSeconds()
         {
+            List<MineButton> aRevealed = new List<MineButton>();
+            foreach (Place aPlace in Places)
+            {
+                Cell(aPlace).Revealed += (aSender, aArgs) => aRevealed.Add((MineButton)aSender);
+            }
             Click((5, 5));
             mHost.Wait(60);
 
@@ -49,6 +54,8 @@ namespace Minefield.Tests
             HashSet<Place> aRegion = OpenedBy((5, 5));
             Assert.Equal(aRegion.OrderBy(aPlace => aPlace), Places.Where(aPlace => !IsCovered(aPlace)));
             Assert.All(aRegion, aPlace => Assert.Equal(MinesAround(aPlace) == 0 ? "" : MinesAround(aPlace).ToString(), Cell(aPlace).mNumberField.Text));
+            // Each opened cell is revealed once, though several empty neighbours pass the cascade on to it.
+            Assert.Equal(aRegion.Count, aRevealed.Count);
             Assert.Equal("60", Board.mSecondsCountField.Text);
         }
 
@@ -103,9 +110,16 @@ namespace Minefield.Tests
         {
             Click((5, 5));
             mHost.Wait(60);
-            foreach (Place aMine in Places.Where(IsMine).ToList())
+            // Flags on cells that are no mines hold the win back until they are taken off.
+            foreach (Place aPlace in Places)
             {
-                RightClick(aMine);
+                RightClick(aPlace);
+            }
+            mHost.Wait(5);
+            Assert.Equal(Visibility.Collapsed, Board.mGameWon.Visibility);
+            foreach (Place aSafe in Places.Where(aPlace => !IsMine(aPlace)).ToList())
+            {
+                RightClick(aSafe);
             }
 
             mHost.Wait(1.9);
