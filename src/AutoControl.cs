@@ -57,7 +57,7 @@ namespace Minefield
                     object[] aAttributes = aField.GetCustomAttributes(typeof(AutoFindAttribute), true);
                     if (aAttributes.Length > 0)
                     {
-                        aField.SetValue(this, ((FrameworkElement)mRoot).FindName(aField.Name), BindingFlags.NonPublic, null, null);
+                        aField.SetValue(this, mRoot.FindName(aField.Name), BindingFlags.NonPublic, null, null);
                     }
                 }
             }

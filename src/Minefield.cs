@@ -133,7 +133,7 @@ namespace Minefield
 
                 var back = button.mRoot.FindName("mBack") as Canvas;
 
-                var list = (button as UIElement).HitTest(new Point(x,y));
+                var list = button.HitTest(new Point(x,y));
                 if (list.Contains(back))
                 {
                     System.Diagnostics.Debug.WriteLine("Vleznahme");
